@@ -1,6 +1,7 @@
 using System;
 using System.CodeDom.Compiler;
 using System.ComponentModel;
+using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 using System.Windows;
@@ -26,6 +27,9 @@ namespace CalsaLix
         /// Static event, raised from FromTray_ShowNow.
         /// </summary>
         public static event EnableBlurEvent EnableBlurEventHandler;
+
+        [DllImport("user32.dll")]
+        private static extern int SetWindowCompositionAttribute(IntPtr hwnd, ref WindowCompositionAttributeData data);
 
         private MagRes.MagUserControlBase contentWindow;
         public MagRes.MagUserControlBase ContentWindow
@@ -143,6 +147,7 @@ namespace CalsaLix
 
             this.IsVisibleChanged += MainWindow_IsVisibleChanged;
             this.StateChanged += MainWindow_StateChanged;
+            EnableBlurEventHandler += EnableBlur;
 
             // Event handlers
             MagRes.MagUserControlBase.DriveSelectedEventHandler += MagUserControlBase_DriveSelectedEventHandler;
@@ -1120,6 +1125,29 @@ namespace CalsaLix
 
             if (App.ISAppStartHidden)
                 Hide();
+            else
+                EnableBlur();
+        }
+
+        /// <summary>
+        /// Blurs what lies behind the window, through its translucent background.
+        /// </summary>
+        private void EnableBlur()
+        {
+            var accent = new AccentPolicy { AccentState = AccentState.ACCENT_ENABLE_BLURBEHIND };
+            int accentSize = Marshal.SizeOf(accent);
+            IntPtr accentPtr = Marshal.AllocHGlobal(accentSize);
+            Marshal.StructureToPtr(accent, accentPtr, false);
+
+            var data = new WindowCompositionAttributeData
+            {
+                Attribute = WindowCompositionAttribute.WCA_ACCENT_POLICY,
+                SizeOfData = accentSize,
+                Data = accentPtr
+            };
+            SetWindowCompositionAttribute(new WindowInteropHelper(this).Handle, ref data);
+
+            Marshal.FreeHGlobal(accentPtr);
         }
 
         /// <summary>
