@@ -60,7 +60,7 @@ namespace MagRes
             NeedToShowDimEventHandler?.Invoke(show);
         }
 
-        protected TextBlock AddText(string text, bool isTitle = false)
+        protected void AddText(string text, bool isTitle = false)
         {
             var textBlock = new TextBlock { Text = text, TextWrapping = TextWrapping.Wrap, Margin = new Thickness(0, 0, 0, 12) };
             if (isTitle)
@@ -69,7 +69,6 @@ namespace MagRes
                 textBlock.FontWeight = FontWeights.Bold;
             }
             Body.Children.Add(textBlock);
-            return textBlock;
         }
 
         /// <summary>
