@@ -59,11 +59,5 @@ namespace MagRes
             }
             ShowDialog();
         }
-
-        public void ClosePopup()
-        {
-            if (!IsClosed)
-                Close();
-        }
     }
 }

@@ -1,4 +1,3 @@
-using System;
 using System.Windows;
 
 namespace MagRes
@@ -17,15 +16,6 @@ namespace MagRes
         {
             AddText(message);
             Show();
-        }
-
-        public void ClosePopup()
-        {
-            Dispatcher.Invoke((Action)(() =>
-            {
-                if (!IsClosed)
-                    Close();
-            }));
         }
     }
 }

@@ -92,6 +92,18 @@ namespace MagRes
         }
 
         /// <summary>
+        /// Closes the popup unless it is closed already; any thread may call it.
+        /// </summary>
+        public void ClosePopup()
+        {
+            Dispatcher.Invoke((Action)(() =>
+            {
+                if (!IsClosed)
+                    Close();
+            }));
+        }
+
+        /// <summary>
         /// Closes the popup after the given seconds unless it is closed before.
         /// </summary>
         protected void CloseAfter(int seconds)
@@ -100,8 +112,7 @@ namespace MagRes
             timer.Tick += (sender, e) =>
             {
                 timer.Stop();
-                if (!IsClosed)
-                    Close();
+                ClosePopup();
             };
             timer.Start();
         }
