@@ -356,6 +356,8 @@ namespace CalsaLix
                         m_featIdToReload = INVALID_FEAT_ID;
                         this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Render, (Action)(() =>
                         {
+                            // SetView ignores navigation while the loader flag is set.
+                            isBlockingLoaderPopupShowing = false;
                             SetView(homeControl, true);
                         }));
                     }

@@ -211,8 +211,9 @@ namespace CalsaLix
             }
             this.m_tray.ContextMenu.MenuItems[TRAY_INDEX_STARTUP].Text = strTemp;
             // Removes the handler that belongs to the other state, so one click never runs both
-            // add and remove.
+            // add and remove, and this state's own, so an unchanged state never attaches it twice.
             this.m_tray.ContextMenu.MenuItems[TRAY_INDEX_STARTUP].Click -= replaceHandler;
+            this.m_tray.ContextMenu.MenuItems[TRAY_INDEX_STARTUP].Click -= itemHandler;
             this.m_tray.ContextMenu.MenuItems[TRAY_INDEX_STARTUP].Click += itemHandler;
         }
 
