@@ -225,7 +225,7 @@ namespace CalsaLix
             base.OnSourceInitialized(e);
             // The window handle exists from this point on, so this is the earliest place the tray
             // message hook can be attached.
-            HwndSource.FromHwnd(new WindowInteropHelper(this).Handle).AddHook(Tray.Instance.MainWidow_WndProc);
+            HwndSource.FromHwnd(new WindowInteropHelper(this).Handle).AddHook(Tray.Instance.MainWindow_WndProc);
         }
 
         public void InitDeviceAndFeatures()

@@ -34,15 +34,15 @@ namespace CalsaLix
                 try
                 {
                     // Get the service on the local machine
-                    Microsoft.Win32.TaskScheduler.Task m_magicianTask = ts.GetTask(_MAGICIAN_TASKSCHEDULER_NAME_);
+                    Microsoft.Win32.TaskScheduler.Task magicianTask = ts.GetTask(_MAGICIAN_TASKSCHEDULER_NAME_);
                     // A missing task counts as a failure here; only GetTaskSchedulerStatus imports
                     // it.
-                    if (m_magicianTask == null)
+                    if (magicianTask == null)
                     {
                         return false;
                     }
                     // Enables or disables the task in place without registering it again.
-                    m_magicianTask.Enabled = toEnable;
+                    magicianTask.Enabled = toEnable;
                 }
                 catch (Exception)
                 {
@@ -64,10 +64,10 @@ namespace CalsaLix
                 try
                 {
                     // Get the service on the local machine
-                    Microsoft.Win32.TaskScheduler.Task m_magicianTask = ts.GetTask(_MAGICIAN_TASKSCHEDULER_NAME_);
+                    Microsoft.Win32.TaskScheduler.Task magicianTask = ts.GetTask(_MAGICIAN_TASKSCHEDULER_NAME_);
                     // When the task is missing it is imported from the XML file beside the
                     // executable and then looked up again.
-                    if (m_magicianTask == null)
+                    if (magicianTask == null)
                     {
                         // register task if it doesn't exist in the local machine
                         // import task from xml, which is located in the application folder
@@ -80,11 +80,11 @@ namespace CalsaLix
                         task.RegisterChanges();
 
                         // try again!
-                        m_magicianTask = ts.GetTask(_MAGICIAN_TASKSCHEDULER_NAME_);
+                        magicianTask = ts.GetTask(_MAGICIAN_TASKSCHEDULER_NAME_);
                     }
                     // If the lookup still finds nothing after the import, this throws and the
                     // status becomes ERROR.
-                    if (m_magicianTask.Enabled)
+                    if (magicianTask.Enabled)
                     {
                         taskStatus = eTaskSche.eTaskSche_ENABLED;
                     }

@@ -38,7 +38,7 @@ namespace CalsaLix
 
         #endregion
 
-        #region Proeprty
+        #region Property
         TaskSchedulerMgr taskMgr = new TaskSchedulerMgr();
         private CLI.UIMPW uimWrapper = CLI.UIMPW.Instance;
         [DllImport("user32.dll", EntryPoint = "RegisterWindowMessage", CharSet = CharSet.Unicode)]
@@ -65,12 +65,12 @@ namespace CalsaLix
         /// </summary>
         private void CheckTaskScheduleStatus()
         {
-            eTaskSche TaskStatus = taskMgr.GetTaskSchedulerStatus();
-            if (eTaskSche.eTaskSche_ENABLED == TaskStatus)
+            eTaskSche taskStatus = taskMgr.GetTaskSchedulerStatus();
+            if (eTaskSche.eTaskSche_ENABLED == taskStatus)
             {
                 m_haveStartUp = true;
             }
-            else if (eTaskSche.eTaskSche_DISABLED == TaskStatus)
+            else if (eTaskSche.eTaskSche_DISABLED == taskStatus)
             {
                 m_haveStartUp = false;
             }
@@ -87,17 +87,17 @@ namespace CalsaLix
         /// <returns></returns>
         public bool InitTray()
         {
-            string strTemp;
+            string startupMenuText;
             EventHandler itemHandler;
 
             if (m_haveStartUp)
             {
-                strTemp = ResourceManager.GetString("IDS_REMOVE_FROM_STARTUP");
+                startupMenuText = ResourceManager.GetString("IDS_REMOVE_FROM_STARTUP");
                 itemHandler = OnTrayMenuRemoveStartup;
             }
             else
             {
-                strTemp = ResourceManager.GetString("IDS_RUN_AT_STARTUP");
+                startupMenuText = ResourceManager.GetString("IDS_RUN_AT_STARTUP");
                 itemHandler = OnTrayMenuAddStartup;
             }
 
@@ -120,7 +120,7 @@ namespace CalsaLix
                 // path also checks the Exit item.
                 itemStartUp.Enabled = false;
                 itemStartUp.Index = TRAY_INDEX_STARTUP;
-                itemStartUp.Text = strTemp;
+                itemStartUp.Text = startupMenuText;
                 itemStartUp.Click += itemHandler;
 
                 MenuItem itemQuit = new MenuItem();
@@ -147,7 +147,7 @@ namespace CalsaLix
         #endregion
 
         #region Methods - Public
-        public IntPtr MainWidow_WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
+        public IntPtr MainWindow_WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
         {
             if (msg == TRY_GRACEFUL_EXIT)
             {
@@ -194,22 +194,22 @@ namespace CalsaLix
 
         public void UpdateTray()
         {
-            string strTemp;
+            string startupMenuText;
             EventHandler itemHandler = null, replaceHandler;
 
             if (m_haveStartUp)
             {
-                strTemp = ResourceManager.GetString("IDS_REMOVE_FROM_STARTUP");
+                startupMenuText = ResourceManager.GetString("IDS_REMOVE_FROM_STARTUP");
                 replaceHandler = OnTrayMenuAddStartup;
                 itemHandler = OnTrayMenuRemoveStartup;
             }
             else
             {
-                strTemp = ResourceManager.GetString("IDS_RUN_AT_STARTUP");
+                startupMenuText = ResourceManager.GetString("IDS_RUN_AT_STARTUP");
                 replaceHandler = OnTrayMenuRemoveStartup;
                 itemHandler = OnTrayMenuAddStartup;
             }
-            this.m_tray.ContextMenu.MenuItems[TRAY_INDEX_STARTUP].Text = strTemp;
+            this.m_tray.ContextMenu.MenuItems[TRAY_INDEX_STARTUP].Text = startupMenuText;
             // Removes the handler that belongs to the other state, so one click never runs both
             // add and remove, and this state's own, so an unchanged state never attaches it twice.
             this.m_tray.ContextMenu.MenuItems[TRAY_INDEX_STARTUP].Click -= replaceHandler;
@@ -231,12 +231,12 @@ namespace CalsaLix
 
         #region Methods - Tray Event
 
-        private void OnTrayMenuOpen(Object click, EventArgs eClick)
+        private void OnTrayMenuOpen(Object sender, EventArgs e)
         {
             MainWindow.Instance.FromTray_ShowNow();
         }
 
-        private void OnTrayMenuExit(Object click, EventArgs eClick)
+        private void OnTrayMenuExit(Object sender, EventArgs e)
         {
             if (MainWindow.Instance.CheckPopupWindowAndBlink())
                 return;
@@ -311,7 +311,7 @@ namespace CalsaLix
             }
         }
 
-        private void OnTrayMenuRemoveStartup(Object click, EventArgs eClick)
+        private void OnTrayMenuRemoveStartup(Object sender, EventArgs e)
         {
             // The status is read again on click because the task may have changed since the menu
             // was built.
@@ -345,7 +345,7 @@ namespace CalsaLix
                 return;
             }
         }
-        private void OnTrayMenuAddStartup(Object click, EventArgs eClick)
+        private void OnTrayMenuAddStartup(Object sender, EventArgs e)
         {
             eTaskSche taskStatus = taskMgr.GetTaskSchedulerStatus();
             if (eTaskSche.eTaskSche_DISABLED == taskStatus)
