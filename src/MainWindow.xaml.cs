@@ -117,7 +117,7 @@ namespace CalsaLix
         public static bool isSysCloseWindow = false;
         string pendingBlockingCompPopupTitle;
         string pendingBlockingCompPopupMsg;
-        bool isPendingBlockingALert;
+        bool isPendingBlockingAlert;
         private MagRes.MagPopupLoading popup;
         bool _isBlocked;
         int dimCount;
@@ -186,13 +186,13 @@ namespace CalsaLix
 
         private void MainWindow_StateChanged(object sender, EventArgs e)
         {
-            if (isPendingBlockingALert && isBlockingFeatCompletionPopupShown)
+            if (isPendingBlockingAlert && isBlockingFeatCompletionPopupShown)
             {
                 if (this.WindowState == WindowState.Normal)
                 {
                     // The pending flag is cleared before queuing, so a second state change cannot
                     // queue the same alert twice.
-                    isPendingBlockingALert = false;
+                    isPendingBlockingAlert = false;
 
                     this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Render, (Action)(() =>
                     {
@@ -204,13 +204,13 @@ namespace CalsaLix
 
         private void MainWindow_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            if (isPendingBlockingALert && isBlockingFeatCompletionPopupShown)
+            if (isPendingBlockingAlert && isBlockingFeatCompletionPopupShown)
             {
                 if (this.IsVisible == true)
                 {
                     // The pending flag is cleared before queuing, so a second visibility change
                     // cannot queue the same alert twice.
-                    isPendingBlockingALert = false;
+                    isPendingBlockingAlert = false;
 
                     this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Render, (Action)(() =>
                     {
@@ -258,7 +258,6 @@ namespace CalsaLix
                 return false;
             foreach (ModuleName module in Enum.GetValues(typeof(ModuleName)))
             {
-                moduleManager.GetModule(module);
                 moduleManager.RemoveModule(module);
             }
 
@@ -391,7 +390,7 @@ namespace CalsaLix
         {
             // Feature IDs below 3 have no page or menu button. No alert is shown; the state is
             // only reset and the refresh button enabled again.
-            if ((int)curBlockingOprFeatID < 3 /* not feature: eBUILT_IN_FEAT_DISK, eBUILT_IN_FEAT_DATA, eBUILT_IN_FEAT_VERSION */)
+            if (curBlockingOprFeatID < CLI.UIMPW.eBUILT_IN_FEAT_ID.eBUILT_IN_FEAT_HOME /* not feature: eBUILT_IN_FEAT_DISK, eBUILT_IN_FEAT_DATA, eBUILT_IN_FEAT_VERSION */)
             {
                 curBlockingOprFeatID = CLI.UIMPW.eBUILT_IN_FEAT_ID.eBUILT_IN_FEAT_NONE;
                 curBlockingOprDriveIndex = -1;
@@ -404,7 +403,7 @@ namespace CalsaLix
             // when another page is shown, or when the same non-home page is shown for a different
             // drive than the one the operation ran on. Home is exempt from the drive check.
             if ((int)curBlockingOprFeatID != (int)ContentWindow.FeatureID ||
-                ((int)curBlockingOprFeatID - (int)CLI.UIMPW.eBUILT_IN_FEAT_ID.eBUILT_IN_FEAT_HOME != 0 /* home is feature but drive list is not prgorammed */
+                (curBlockingOprFeatID != CLI.UIMPW.eBUILT_IN_FEAT_ID.eBUILT_IN_FEAT_HOME /* home is a feature, but its drive list is not programmed */
                      && curBlockingOprDriveIndex != curDriveIndex))
             {
                 // This is set before dispatching so that SetView stays locked until the user
@@ -423,7 +422,7 @@ namespace CalsaLix
                     {
                         pendingBlockingCompPopupTitle = resulttitle;
                         pendingBlockingCompPopupMsg = resultmessage;
-                        isPendingBlockingALert = true;
+                        isPendingBlockingAlert = true;
                     }
                 }));
 
@@ -462,7 +461,7 @@ namespace CalsaLix
                 // This page switch is done here rather than through SetView because SetView
                 // returns early while isBlockingFeatCompletionPopupShown is true, and that flag is
                 // cleared only further down.
-                if (magUserControlBase as MagRes.IMagCommon != null)
+                if (magUserControlBase is MagRes.IMagCommon)
                 {
                     MagRes.MagUserControlBase.SelectedFeatureID = magUserControlBase.FeatureID;
                     SetButtonState(magUserControlBase, true);
@@ -525,12 +524,11 @@ namespace CalsaLix
 
                 foreach (CLI.UIMPW.UIMPW_FeatInfoAndSupportedDevices featDevice in deviceAndFeatPolicy.m_featInfoList)
                 {
-                    CLI.UIMPW.UIMPW_FeatInfoAndSupportedDevices tempFeatDevice = featDevice; // foreach loop variables cannot be passed as by ref
                     // This is a substring match of the feature name inside the module's DLL name.
                     // The break below means only the first matching feature counts.
-                    if (moduleManager.GetModuleDllName(specificModule).IndexOf(tempFeatDevice.m_feat.m_name) >= 0)
+                    if (moduleManager.GetModuleDllName(specificModule).IndexOf(featDevice.m_feat.m_name) >= 0)
                     {
-                        foreach (uint devidx in tempFeatDevice.m_supportedDevices)
+                        foreach (uint devidx in featDevice.m_supportedDevices)
                         {
                             for (int i = 0; i < deviceAndFeatPolicy.m_deviceList.Count; i++)
                             {
@@ -645,7 +643,7 @@ namespace CalsaLix
         /// </summary>
         private void ShowFeatBlockingInnerProgress(CLI.UIMPW.eBUILT_IN_FEAT_ID featID, bool IsShowProgress)
         {
-            if ((int)featID < 3 /* not feature: eBUILT_IN_FEAT_DISK, eBUILT_IN_FEAT_DATA, eBUILT_IN_FEAT_VERSION */)
+            if (featID < CLI.UIMPW.eBUILT_IN_FEAT_ID.eBUILT_IN_FEAT_HOME /* not feature: eBUILT_IN_FEAT_DISK, eBUILT_IN_FEAT_DATA, eBUILT_IN_FEAT_VERSION */)
                 return;
 
             ModuleName moduleName = (ModuleName)(featID - CLI.UIMPW.eBUILT_IN_FEAT_ID.eBUILT_IN_FEAT_HOME);
@@ -734,14 +732,14 @@ namespace CalsaLix
 
             _isDrawing = true;
 
-            if (previousView as MagRes.IMagCommon != null && view != previousView)
+            if (previousView is MagRes.IMagCommon && view != previousView)
             {
                 SetButtonState(previousView, false);
             }
 
             // Comparing the interface reference with previousView compares the same object, so
             // reselecting the current page does nothing.
-            if (view as MagRes.IMagCommon != null && view as MagRes.IMagCommon != previousView)
+            if (view is MagRes.IMagCommon && view as MagRes.IMagCommon != previousView)
             {
                 MagRes.MagUserControlBase.SelectedFeatureID = view.FeatureID;
                 SetButtonState(view, true);
@@ -802,13 +800,13 @@ namespace CalsaLix
         private void NeedToShowFeatBlockingWarningToast()
         {
             if (curBlockingOprFeatID != CLI.UIMPW.eBUILT_IN_FEAT_ID.eBUILT_IN_FEAT_NONE &&
-                (int)curBlockingOprFeatID >= 3 /* not feature: eBUILT_IN_FEAT_DISK, eBUILT_IN_FEAT_DATA, eBUILT_IN_FEAT_VERSION */)
+                curBlockingOprFeatID >= CLI.UIMPW.eBUILT_IN_FEAT_ID.eBUILT_IN_FEAT_HOME /* not feature: eBUILT_IN_FEAT_DISK, eBUILT_IN_FEAT_DATA, eBUILT_IN_FEAT_VERSION */)
             {
                 if ((int)curBlockingOprFeatID != (int)ContentWindow.FeatureID)
                 {
                     ShowBlockingWarningToast();
                 }
-                else if ((int)curBlockingOprFeatID - (int)CLI.UIMPW.eBUILT_IN_FEAT_ID.eBUILT_IN_FEAT_HOME != 0 /* home is feature but drive list is not prgorammed */
+                else if (curBlockingOprFeatID != CLI.UIMPW.eBUILT_IN_FEAT_ID.eBUILT_IN_FEAT_HOME /* home is a feature, but its drive list is not programmed */
                     && curBlockingOprDriveIndex != curDriveIndex)
                 {
                     ShowBlockingWarningToast();
