@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.CompilerServices;
 
 namespace MagRes
 {
@@ -25,12 +26,10 @@ namespace MagRes
             Write("INF", DEFAULT_TAG, msg);
         }
 
-        public static void LOG_INF(string tag, string msg)
-        {
-            Write("INF", tag, msg);
-        }
-
-        public static void LOG_INF(string tag, string msg, int line, string file, string func)
+        /// <summary>
+        /// The compiler fills in the calling member, its file and its line.
+        /// </summary>
+        public static void LOG_INF(string tag, string msg, [CallerLineNumber] int line = 0, [CallerFilePath] string file = "", [CallerMemberName] string func = "")
         {
             Write("INF", tag, msg + " (" + func + ", " + file + ":" + line + ")");
         }

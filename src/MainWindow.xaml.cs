@@ -344,7 +344,7 @@ namespace CalsaLix
             {
                 if (featID == CLI.UIMPW.eBUILT_IN_FEAT_ID.eBUILT_IN_FEAT_DISKSCAN)
                 {
-                    MagRes.MagLogger.LOG_INF("SM6", "Refresh completed.", 288, "D:\\BA132_5\\xml-data\\build-dir\\MAGICIAN-MAGRELEASES-JOB1\\Code\\Dev\\App\\CalsaLix\\MainWindow.xaml.cs", "FromUIM_BlockingOperationCompleted");
+                    MagRes.MagLogger.LOG_INF("SM6", "Refresh completed.");
                     MagRes.MagUserControlBase.SetFeatureUsage(MagRes.eFeatureUsage.MEDIA_SCAN);
                     // After a scan, the device policy is read again and pushed to every module
                     // before home may be reloaded.
@@ -942,7 +942,7 @@ namespace CalsaLix
 
         private void btn_REFRESH_Click(object sender, RoutedEventArgs e)
         {
-            MagRes.MagLogger.LOG_INF("SM6", "Refresh started.", 814, "D:\\BA132_5\\xml-data\\build-dir\\MAGICIAN-MAGRELEASES-JOB1\\Code\\Dev\\App\\CalsaLix\\MainWindow.xaml.cs", "btn_REFRESH_Click");
+            MagRes.MagLogger.LOG_INF("SM6", "Refresh started.");
 
             var homeView = moduleManager.LoadModule(ModuleName.HOMEP);
             (homeView as MagRes.IMagCommon)?.BlockingOperationStartedNotice((uint)(CLI.UIMPW.eBUILT_IN_FEAT_ID.eBUILT_IN_FEAT_DISKSCAN));

@@ -71,7 +71,7 @@ namespace CalsaLix.Tests
             string log = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "CalsaLix", "CalsaLix.log");
             var lines = File.ReadAllLines(log).Where(l => l.Contains(mark)).ToList();
             Assert.Equal(2, lines.Count);
-            Assert.Matches("^\\d{4}-\\d\\d-\\d\\d \\d\\d:\\d\\d:\\d\\d\\.\\d{3} \\[INF\\] \\[SM6\\] info " + mark + "$", lines[0]);
+            Assert.Matches("^\\d{4}-\\d\\d-\\d\\d \\d\\d:\\d\\d:\\d\\d\\.\\d{3} \\[INF\\] \\[SM6\\] info " + mark + " \\(MagLogger_AppendsLevelTagAndMessage, .*MagResTests\\.cs:68\\)$", lines[0]);
             Assert.Matches("\\[ERR\\] \\[CalsaLix\\] error " + mark + "$", lines[1]);
         }
     }
