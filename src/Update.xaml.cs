@@ -31,7 +31,7 @@ namespace CalsaLix
         /// leaves failMsg null in FirmwareUpdateCompleted, and ShowToastMessage then throws on
         /// msg.Split.
         /// </summary>
-        private readonly Dictionary<UIMPW.eFWU_Err, string> strDic = new Dictionary<UIMPW.eFWU_Err, string> {
+        private readonly Dictionary<UIMPW.eFWU_Err, string> firmwareUpdateMessages = new Dictionary<UIMPW.eFWU_Err, string> {
             {UIMPW.eFWU_Err.eFWU_FAIL, ResourceManager.GetString("IDS_FWU_FAIL")},
             {UIMPW.eFWU_Err.eFWU_SUCCESS, ResourceManager.GetString("IDS_FWU_SUCCESS")},
             {UIMPW.eFWU_Err.eFWU_FATAL, ResourceManager.GetString("IDS_FWU_FAIL")},
@@ -85,8 +85,8 @@ namespace CalsaLix
 
             if (!ResourceManager.UseDummy())
             {
-                UIMPW.UIMPW_DeviceAndFeatInfo policyInfoMine = MainWindow.Instance.DeviceAndFeatPolicy;
-                foreach (UIMPW.UIMPW_DeviceInfo device in policyInfoMine.m_deviceList)
+                UIMPW.UIMPW_DeviceAndFeatInfo deviceAndFeatPolicy = MainWindow.Instance.DeviceAndFeatPolicy;
+                foreach (UIMPW.UIMPW_DeviceInfo device in deviceAndFeatPolicy.m_deviceList)
                 {
                     if (device.m_isQuavilorGenuine)
                     {
@@ -145,7 +145,7 @@ namespace CalsaLix
                     }
                 }
 
-                foreach (UIMPW.UIMPW_FeatInfoAndSupportedDevices feat in policyInfoMine.m_featInfoList)
+                foreach (UIMPW.UIMPW_FeatInfoAndSupportedDevices feat in deviceAndFeatPolicy.m_featInfoList)
                 {
                     // The INSTALLER entry is always listed, whether or not an update exists. Other
                     // modules are listed only when an update is available and m_isBLOnly is false.
@@ -470,15 +470,15 @@ namespace CalsaLix
                 if (result == UIMPW.eFWU_Err.eFWU_SUCCESS)
                 {
                     MagLogger.LOG_INF(TAG, "Firmware update completed.");
-                    MagPopupTimer popup2 = new MagPopupTimer(this, MagPopupTimer.eType.InformationUIMPushType2);
+                    MagPopupTimer timerPopup = new MagPopupTimer(this, MagPopupTimer.eType.InformationUIMPushType2);
                     // The popup is given 20 as its timer argument.
-                    popup2.ShowPopup(20, ResourceManager.GetString("IDS_FW_UPDATE_COMPLETE"));
+                    timerPopup.ShowPopup(20, ResourceManager.GetString("IDS_FW_UPDATE_COMPLETE"));
                 }
                 else
                 {
                     MagLogger.LOG_INF(TAG, "Firmware update failed.");
                     string failMsg;
-                    strDic.TryGetValue(result, out failMsg);
+                    firmwareUpdateMessages.TryGetValue(result, out failMsg);
                     ShowToastMessage(MagRes.eToastType.Error, failMsg);
                 }
                 isUpdateProcessing = false;
