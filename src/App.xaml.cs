@@ -16,7 +16,7 @@ namespace CalsaLix
         /// Set by the /hidden argument, which the startup task passes: the program starts in the
         /// tray.
         /// </summary>
-        public static bool ISAppStartHidden = false;
+        public static bool IsAppStartHidden = false;
 
         private static readonly IntPtr HWND_BROADCAST = new IntPtr(0xFFFF);
         private static Mutex singleInstanceMutex;
@@ -38,8 +38,8 @@ namespace CalsaLix
                 return;
             }
 
-            ISAppStartHidden = e.Args.Any(arg => string.Equals(arg, "/hidden", StringComparison.OrdinalIgnoreCase));
-            if (!ISAppStartHidden)
+            IsAppStartHidden = e.Args.Any(arg => string.Equals(arg, "/hidden", StringComparison.OrdinalIgnoreCase));
+            if (!IsAppStartHidden)
                 Splash.Instance.Show();
 
             Tray.Instance.InitTray();

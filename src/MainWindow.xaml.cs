@@ -1036,12 +1036,12 @@ namespace CalsaLix
                 this.Show();
                 this.Activate();
                 this.Focus();
-                if (App.ISAppStartHidden)
+                if (App.IsAppStartHidden)
                 {
                     this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Background, (Action)(() =>
                     {
                         EnableBlurEventHandler?.Invoke();
-                        App.ISAppStartHidden = false;
+                        App.IsAppStartHidden = false;
                     }));
                 }
             }
@@ -1049,7 +1049,7 @@ namespace CalsaLix
             {
                 Splash.Instance.Show();
                 Splash.Instance.Activate();
-                App.ISAppStartHidden = false;
+                App.IsAppStartHidden = false;
             }
         }
 
@@ -1123,7 +1123,7 @@ namespace CalsaLix
         {
             SetUpdateState(isUpdateAvailable);
 
-            if (App.ISAppStartHidden)
+            if (App.IsAppStartHidden)
                 Hide();
             else
                 EnableBlur();
